@@ -42,7 +42,7 @@ namespace Evratra.Secretary.RegisterDependencies
                 key = Registry.ClassesRoot.OpenSubKey("AppID\\" + clsid);
             }
 
-            // The opened key is never disposed.
+            key?.Dispose();
             return key != null;
         }
         private static void RunProc(string args,string clsid,bool forceRegister)

@@ -60,11 +60,12 @@ namespace Evratra.Secretary.RegisterDependencies
 
         public  static void RegisterCOMDll(string file)
         {
+            IntPtr hModule = IntPtr.Zero;
             try
             {
                 // Flags 0 loads the module normally, so its DllMain runs and its dependencies must
                 // resolve.
-                IntPtr hModule = LoadLibraryEx(file, IntPtr.Zero, 0);
+                hModule = LoadLibraryEx(file, IntPtr.Zero, 0);
 
                 // A failed load or missing export gives IntPtr.Zero, and the delegate conversion
                 // then throws into the catch below.
@@ -73,15 +74,16 @@ namespace Evratra.Secretary.RegisterDependencies
                 DllRegisterServer proc = (DllRegisterServer)Marshal.GetDelegateForFunctionPointer
                     (pFn, typeof(DllRegisterServer));
 
-                // The HRESULT in ret is never checked, so a failed registration is not logged.
                 uint ret = proc();
-
-                // Skipped when anything above throws, which leaves the module loaded.
-                FreeLibrary(hModule);
+                Marshal.ThrowExceptionForHR((int)ret);
             }
             catch (Exception ex)
             {
                LLog.ErrorException(ex.Message, ex);
+            }
+            finally
+            {
+                FreeLibrary(hModule);
             }
         }
     }

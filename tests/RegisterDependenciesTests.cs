@@ -70,6 +70,19 @@ namespace Evratra.Secretary.RegisterDependencies.Tests
         }
 
         [Fact]
+        public void RegisterCOMDllLogsAFailedRegistrationAndFreesTheModule()
+        {
+            string before = ReadLog(AppDomain.CurrentDomain.BaseDirectory), store = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", null);
+
+            RegisterDll.RegisterCOMDll("dsoframer.ocx");
+
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", store);
+            Assert.Contains("|ERROR|", ReadLog(AppDomain.CurrentDomain.BaseDirectory).Substring(before.Length));
+            Assert.DoesNotContain("dsoframer.ocx", File.ReadAllText("/proc/self/maps"));
+        }
+
+        [Fact]
         public void IsDllRegisteredTellsWhetherTheFileLoads()
         {
             Assert.True(RegisterDll.IsDllRegistered("Redemption.dll"));
