@@ -49,7 +49,7 @@ namespace Evratra.Secretary.RegisterDependencies
                 {
                     FreeLibrary(pDll);
                 }
-                return pDll != IntPtr.Zero ? true : false;
+                return pDll != IntPtr.Zero;
             }
             catch
             {
