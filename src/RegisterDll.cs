@@ -74,8 +74,7 @@ namespace Evratra.Secretary.RegisterDependencies
                 DllRegisterServer proc = (DllRegisterServer)Marshal.GetDelegateForFunctionPointer
                     (pFn, typeof(DllRegisterServer));
 
-                uint ret = proc();
-                Marshal.ThrowExceptionForHR((int)ret);
+                Marshal.ThrowExceptionForHR((int)proc());
             }
             catch (Exception ex)
             {
