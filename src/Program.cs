@@ -25,10 +25,10 @@ namespace Evratra.Secretary.RegisterDependencies
        
             // The first two components are re-registered on every run because forceRegister is
             // true.
-            RunProc("dsoframer.ocx","{00460182-9E5E-11d5-B7C8-B8269041DD57}",true);
-            RunProc("ComUtilities.dll", "{2E9178C0-D804-4A93-B55D-3FFF54B95FF1}", true);
+            RegisterComponent("dsoframer.ocx","{00460182-9E5E-11d5-B7C8-B8269041DD57}",true);
+            RegisterComponent("ComUtilities.dll", "{2E9178C0-D804-4A93-B55D-3FFF54B95FF1}", true);
             // An empty clsid skips the registry check, so this library is registered every time.
-            RunProc("Redemption.dll", "", false);
+            RegisterComponent("Redemption.dll", "", false);
 
          
 
@@ -45,7 +45,7 @@ namespace Evratra.Secretary.RegisterDependencies
             key?.Dispose();
             return key != null;
         }
-        private static void RunProc(string args,string clsid,bool forceRegister)
+        private static void RegisterComponent(string file,string clsid,bool forceRegister)
 
         {
             try
@@ -53,12 +53,12 @@ namespace Evratra.Secretary.RegisterDependencies
                 // Empty means there is no GUID to check, so registration always happens.
                 if (clsid == "")
                 {
-                    RegisterDll.RegisterCOMDll(args);
+                    RegisterDll.RegisterCOMDll(file);
                 }
                 else if (!IsRegistered(clsid) || forceRegister)
                 {
 
-                    RegisterDll.RegisterCOMDll(args);
+                    RegisterDll.RegisterCOMDll(file);
 
 
                 }
